@@ -1,22 +1,9 @@
 using System;
-using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
 
 namespace TortaZo
 {
-    static class Program
-    {
-        [STAThread]
-        static void Main()
-        {
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-            System.Net.ServicePointManager.Expect100Continue = false;
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new LauncherForm());
-        }
-    }
     static class ZoneRepair
     {
         internal static readonly string[] Zones = {"bazaar", "lavastorm", "ecommons"};
