@@ -21,7 +21,7 @@ namespace TortaZo
         {
             // The prefix always ends with a separator, so a sibling folder whose name merely
             // starts with the root's name fails the StartsWith check.
-            string rootFull = Path.GetFullPath(root), prefix = rootFull.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string prefix = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (string.IsNullOrWhiteSpace(relative) || Path.IsPathRooted(relative) || relative.Contains(":")) throw new IOException("Unsafe patch path.");
             string full = Path.GetFullPath(Path.Combine(prefix, relative.Replace('/', Path.DirectorySeparatorChar)));
             if (!full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) throw new IOException("Patch path is outside the game folder.");
